@@ -321,8 +321,8 @@ namespace MediaPortal.Plugins.Trailers
                         string key = trailerBrowser.SelectedListItem.Path;
                         if (trailerBrowser.SelectedListItem.IsFolder)
                         {
-                            showIndex(key);
                             _guiLabelView = trailerBrowser.SelectedListItem.Label;
+                            showIndex(key);
                         }
                         else
                         {
@@ -404,6 +404,7 @@ namespace MediaPortal.Plugins.Trailers
             // Menu ids start at 1 while the provider index starts at 0, so one is subtracted; -1
             // means the dialog was cancelled.
             _data.SelectProvider = providers[dlg.SelectedId - 1].Key;
+            _guiLabelView = _data.Provider.ProviderName();
             showProvider();
         }
         #endregion
