@@ -50,7 +50,7 @@ namespace MediaPortal.Plugins.Trailers
         public void Stop()
         {
             if (Started)
-                _listener.Close();
+                _listener.Stop();
         }
 
         public string GetProxyUrl(string url)

@@ -235,6 +235,7 @@ namespace MediaPortal.Plugins.Trailers.Tests
             answer('1');
             press(6);
             Assert.Equal(7, facade.Count);
+            Assert.Equal("GT GameTrailers.Com", property("#view"));
             Assert.Equal("Source: GT GameTrailers.Com", property("#MyTrailers.Provider"));
         }
 
