@@ -39,6 +39,7 @@ namespace MediaPortal.Plugins.Trailers.Tests
             Assert.Equal("http://trailers.gametrailers.com/gt_vault/star_harbor_launch_sd.wmv", launch.Size[VideoQuality.SD].OriginalString);
 
             Assert.Equal(DateTime.MinValue, _data.GetDetails("1004").ReleaseDate);
+            Assert.Equal(new[] { "Gameplay Trailer" }, _data.GetDetails("1005").Media.Select(v => v.Label));
         }
 
         [Fact]

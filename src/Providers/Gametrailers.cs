@@ -276,10 +276,16 @@ namespace MediaPortal.Plugins.Trailers.Providers
 
                 foreach (XmlNode mov in x.SelectNodes("exInfo:fileType[type='wmv']",ns))
                 {
-                    // Each wmv fileType costs one page fetch, and each one overwrites the same
-                    // quality slot, so the last fileType wins.
-                    movie.Size[quality] = getMovieUri(mov.SelectSingleNode("link").InnerText);
+                    // Each wmv fileType costs one page fetch, and each one with a video link
+                    // overwrites the same quality slot, so the last such fileType wins.
+                    Uri uri = getMovieUri(mov.SelectSingleNode("link").InnerText);
+                    if (uri != null)
+                        movie.Size[quality] = uri;
                 }
+
+                // A clip with no video link in any quality has nothing to play and is not listed.
+                if (movie.Size.Count == 0)
+                    trailer.Media.Remove(movie);
             }
 
             return trailer;
@@ -300,7 +306,10 @@ namespace MediaPortal.Plugins.Trailers.Providers
                 // get 1st instance only.
                 sReqStr = uriMatch[0].Value;
 
-            // With no vault link on the page, sReqStr stays empty and the Uri constructor throws.
+            // With no vault link on the page there is no video: null.
+            if (sReqStr.Length == 0)
+                return null;
+
             return new Uri(sReqStr);
         }
 

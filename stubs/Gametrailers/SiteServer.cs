@@ -138,7 +138,7 @@ namespace GametrailersSite
             {
                 XElement clip = _catalogue.Descendants("clip").FirstOrDefault(c => (string)c.Attribute("guid") == id);
                 return clip == null ? null : "<html><body><h1>" + (string)clip.Attribute("title") + "</h1>" +
-                    "<a href=\"http://trailers.gametrailers.com/gt_vault/" + (string)clip.Attribute("file") + "\">Download</a></body></html>";
+                    (clip.Attribute("file") == null ? "" : "<a href=\"http://trailers.gametrailers.com/gt_vault/" + (string)clip.Attribute("file") + "\">Download</a>") + "</body></html>";
             }
             return null;
         }
