@@ -265,7 +265,7 @@ namespace MediaPortal.Plugins.Trailers.Providers
                     // Strips the HD marker so the SD and HD items of one clip reduce to the same
                     // key and fill one Video's Size map, e.g. "Launch Trailer HD" becomes "Launch
                     // Trailer".
-                    movtitle = Regex.Replace(movtitle,@"\s(HD$|HD\s)","",RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                    movtitle = Regex.Replace(movtitle,@"\sHD(?=$|\s)","",RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 }
 
                 Video movie = trailer.Media.Set(movtitle.Trim());
