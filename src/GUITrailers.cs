@@ -221,9 +221,13 @@ namespace MediaPortal.Plugins.Trailers
                 showProvider();
             }
 
-            // Add Control Event Handlers
+            // Add Control Event Handlers, once: the controls outlive the page, so the handler of
+            // an earlier visit is taken off first.
             if (btnSortBy != null)
+            {
+                btnSortBy.SortChanged -= new SortEventHandler(OnSortChanged);
                 btnSortBy.SortChanged += new SortEventHandler(OnSortChanged);
+            }
 
             SwitchView();
             updateGuiState();
