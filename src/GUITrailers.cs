@@ -367,7 +367,8 @@ namespace MediaPortal.Plugins.Trailers
                     case State.List:
                         // The current page's breadcrumb is popped because showIndex/showProvider
                         // push it again on reload. If that reload is cancelled or returns no data,
-                        // the entry stays popped.
+                        // the page stays and its entry is pushed back.
+                        int historyCount = _guiHistory.Count;
                         Breadcrumb bc = _guiHistory.Pop();
                         // pathProvider marks the root; every other key is reloaded as an index
                         // with cache off.
@@ -375,6 +376,8 @@ namespace MediaPortal.Plugins.Trailers
                             showIndex(bc.Key, false);
                         else
                             showProvider(false);
+                        if (_guiHistory.Count < historyCount)
+                            _guiHistory.Push(bc);
                         break;
                 }
                 return;
