@@ -659,7 +659,7 @@ namespace MediaPortal.Plugins.Trailers
                 if (String.IsNullOrEmpty(_listFilter))
                     SetProperty("#itemcount", Utils.GetObjectCountLabel(_guiLabelItemcount));
                 else
-                    SetProperty("#itemcount", Utils.GetObjectCountLabel(_guiLabelItemcount) + " (+" + (_listItems.Count - _guiLabelItemcount - 1).ToString() + " Filtered)");
+                    SetProperty("#itemcount", Utils.GetObjectCountLabel(_guiLabelItemcount) + " (+" + (_listItems.Count - trailerBrowser.Count).ToString() + " Filtered)");
                 
                 SwitchView();
 
