@@ -964,8 +964,10 @@ namespace MediaPortal.Plugins.Trailers
 
         private void OnSort()
         {
-            // Sort the listview
-            trailerBrowser.Sort(new GUIListItemTrailerComparer(_guiSortMethod, _guiSortAsc));
+            // Sort the listview, and the stored items that the number-key filter rebuilds it from
+            GUIListItemTrailerComparer comparer = new GUIListItemTrailerComparer(_guiSortMethod, _guiSortAsc);
+            _listItems.Sort(comparer);
+            trailerBrowser.Sort(comparer);
 
             updateGuiButtons();
         }
