@@ -179,33 +179,33 @@ namespace MediaPortal.Plugins.Trailers.Providers
                 string html = GetString(gameUrl);
 
                 // Description
-                Regex descriptionRx = new Regex(@"<div class=""Description"">(.+?)</div>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                Match descriptionMatch = descriptionRx.Match(html);
-                if (descriptionMatch.Success)
-                    trailer.Description = descriptionMatch.Groups[1].Value.Trim();
+                Regex infoRx = new Regex(@"<div class=""Description"">(.+?)</div>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                Match infoMatch = infoRx.Match(html);
+                if (infoMatch.Success)
+                    trailer.Description = infoMatch.Groups[1].Value.Trim();
 
                 // Studio
-                descriptionRx = new Regex(@"Publisher:</span>.+?gamepage_gameinfo_normal_link"">(.*?)</a></span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                descriptionMatch = descriptionRx.Match(html);
-                if (descriptionMatch.Success)
-                    trailer.Studio = descriptionMatch.Groups[1].Value.Trim();
+                infoRx = new Regex(@"Publisher:</span>.+?gamepage_gameinfo_normal_link"">(.*?)</a></span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                infoMatch = infoRx.Match(html);
+                if (infoMatch.Success)
+                    trailer.Studio = infoMatch.Groups[1].Value.Trim();
 
                 // Director / Developer
-                descriptionRx = new Regex(@"Developer:</span>.+?gamepage_gameinfo_normal_link"">(.*?)</a></span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                descriptionMatch = descriptionRx.Match(html);
-                if (descriptionMatch.Success)
-                    trailer.Director = descriptionMatch.Groups[1].Value.Trim();
+                infoRx = new Regex(@"Developer:</span>.+?gamepage_gameinfo_normal_link"">(.*?)</a></span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                infoMatch = infoRx.Match(html);
+                if (infoMatch.Success)
+                    trailer.Director = infoMatch.Groups[1].Value.Trim();
 
                 // Release Date
-                descriptionRx = new Regex(@"Release\sDate:</span>.+?gameinfo_normal_text"">(.+?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                descriptionMatch = descriptionRx.Match(html);
-                if (descriptionMatch.Success)
+                infoRx = new Regex(@"Release\sDate:</span>.+?gameinfo_normal_text"">(.+?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                infoMatch = infoRx.Match(html);
+                if (infoMatch.Success)
                 {
                     try
                     {
                         // Expects dates like "3/7/2009". Anything else leaves ReleaseDate
                         // unchanged.
-                        trailer.ReleaseDate = DateTime.ParseExact(descriptionMatch.Groups[1].Value.Trim(), "M/d/yyyy", null);
+                        trailer.ReleaseDate = DateTime.ParseExact(infoMatch.Groups[1].Value.Trim(), "M/d/yyyy", null);
                     }
                     catch
                     {
@@ -213,11 +213,11 @@ namespace MediaPortal.Plugins.Trailers.Providers
                 }
 
                 // Genres
-                descriptionRx = new Regex(@"Genres:</span>.+?gameinfo_normal_text"">(.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                descriptionMatch = descriptionRx.Match(html);
-                if (descriptionMatch.Success)
+                infoRx = new Regex(@"Genres:</span>.+?gameinfo_normal_text"">(.*?)</span>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                infoMatch = infoRx.Match(html);
+                if (infoMatch.Success)
                 {
-                    string g = descriptionMatch.Groups[1].Value;
+                    string g = infoMatch.Groups[1].Value;
                     // "Action, Shooter" gives two genres. An empty capture still adds one empty
                     // genre.
                     string[] gsplit = g.Split(',');
@@ -227,14 +227,14 @@ namespace MediaPortal.Plugins.Trailers.Providers
                 }
 
                 // Platform
-                descriptionRx = new Regex(@"plat_(.+?)_default\.gif", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                MatchCollection descriptionMatches = descriptionRx.Matches(html);
+                infoRx = new Regex(@"plat_(.+?)_default\.gif", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                MatchCollection platformMatches = infoRx.Matches(html);
 
-                foreach (Match descriptionMatch_Platform in descriptionMatches)
+                foreach (Match platformMatch in platformMatches)
                 {
                     // Platform codes go into Cast, e.g. "plat_ps3_default.gif" gives "ps3". A
                     // repeated icon adds the same code again.
-                    trailer.Cast.Add(descriptionMatch_Platform.Groups[1].Value);
+                    trailer.Cast.Add(platformMatch.Groups[1].Value);
                 }
             }
             
@@ -300,17 +300,17 @@ namespace MediaPortal.Plugins.Trailers.Providers
             Regex uriRx = new Regex(@"http://trailers.gametrailers.com/gt_vault/(.+?)(?=\"")",RegexOptions.IgnoreCase | RegexOptions.Singleline);
             MatchCollection uriMatch = uriRx.Matches(html);
 
-            string sReqStr = string.Empty;
+            string videoLink = string.Empty;
 
             if (uriMatch.Count > 0)
                 // get 1st instance only.
-                sReqStr = uriMatch[0].Value;
+                videoLink = uriMatch[0].Value;
 
             // With no vault link on the page there is no video: null.
-            if (sReqStr.Length == 0)
+            if (videoLink.Length == 0)
                 return null;
 
-            return new Uri(sReqStr);
+            return new Uri(videoLink);
         }
 
     }
