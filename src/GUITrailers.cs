@@ -574,23 +574,23 @@ namespace MediaPortal.Plugins.Trailers
             // on screen and the one below it is where Back returns; this pops both because
             // showProvider and showIndex push the restored page again. Callers reach this only
             // with two or more entries; with exactly one entry the second Pop throws.
-            Breadcrumb _thisbc = _guiHistory.Pop();
-            Breadcrumb _prevbc = _guiHistory.Pop();
+            Breadcrumb thisBc = _guiHistory.Pop();
+            Breadcrumb prevBc = _guiHistory.Pop();
 
-            _guiState = _prevbc.State;
-            switch (_prevbc.Key)
+            _guiState = prevBc.State;
+            switch (prevBc.Key)
             {
                 case pathProvider:
-                    _guiLabelView = _prevbc.Label;
+                    _guiLabelView = prevBc.Label;
                     showProvider();
                     // Focus on the item we last viewed
-                    selectListItemWithKey(_thisbc.Key);
+                    selectListItemWithKey(thisBc.Key);
                     break;
                 default:
-                    _guiLabelView = _prevbc.Label;
-                    showIndex(_prevbc.Key);
+                    _guiLabelView = prevBc.Label;
+                    showIndex(prevBc.Key);
                     // Focus on the item we last viewed
-                    selectListItemWithKey(_thisbc.Key);
+                    selectListItemWithKey(thisBc.Key);
                     break;
             }
         }
@@ -725,10 +725,10 @@ namespace MediaPortal.Plugins.Trailers
             List<GUIListItem> items;
             if (String.IsNullOrEmpty(_listFilter)) {
                 items = _listItems;
-                Log.Debug("Browse Filter OFF", new object[] {_listFilter});
+                Log.Debug("Browse Filter OFF", _listFilter);
             } else {
                 items = _listItems.FindAll(filter);
-                Log.Info("Browse Filter ON: '{0}'", new object[] {_listFilter});
+                Log.Info("Browse Filter ON: '{0}'", _listFilter);
             }
 
             updateTrailerBrowser(items);
@@ -1034,7 +1034,7 @@ namespace MediaPortal.Plugins.Trailers
                 }
             }
             
-            Log.Info("[MyTrailers] Trying PlayStream()", new object[] { strPlay });
+            Log.Info("[MyTrailers] Trying PlayStream()", strPlay);
             // Set before playback starts, because the started, stopped and ended events check it
             // to tell this plugin's playback from others.
             _playingTrailer = true;
@@ -1047,19 +1047,19 @@ namespace MediaPortal.Plugins.Trailers
             {
                 // Finally, try the Play function, which will determine if
                 // the URL is streaming and select the correct player
-                Log.Info("[MyTrailers] Trying Play()", new object[] { strPlay });
+                Log.Info("[MyTrailers] Trying Play()", strPlay);
                 bResult = g_Player.Play(strPlay);
             }
 
             if (bResult)
             {
-                Log.Info("[MyTrailers] Playback OK.", new object[] { strPlay });
+                Log.Info("[MyTrailers] Playback OK.", strPlay);
                 g_Player.ShowFullScreenWindow();
                 g_Player.FullScreen = true;
             }
             else
             {
-                Log.Info("[MyTrailers] Unable to play {0}", new object[] { strPlay });
+                Log.Info("[MyTrailers] Unable to play {0}", strPlay);
                 GUIDialogNotify dlgOk = (GUIDialogNotify)GUIWindowManager.GetWindow((int)GUIWindow.Window.WINDOW_DIALOG_NOTIFY);
                 dlgOk.SetHeading("ERROR");
                 dlgOk.SetText("Unable to play the selected video trailer. Please try again later.");
