@@ -10,14 +10,14 @@ using Action = MediaPortal.GUI.Library.Action;
 namespace MediaPortal.Plugins.Trailers.Tests
 {
     /// <summary>
-    /// The window's jobs, with the window joined as the example host joins it.
+    /// What the window does, with the window joined as the example host joins it.
     /// </summary>
-    public class WindowJobsTests : IClassFixture<Site>
+    public class WindowTests : IClassFixture<Site>
     {
         private readonly Site _site;
         private readonly GUITrailers _window = new GUITrailers();
 
-        public WindowJobsTests(Site site)
+        public WindowTests(Site site)
         {
             _site = site;
             while (GUIWindowManager.Process())
